@@ -264,6 +264,7 @@ namespace NavCheck {
 			cursor.GetComponent<Renderer>().material.color = new Color(1.3f, 0f, 1.3f);
 
 			agent = new GameObject("NavCheckAgent").transform;
+			agentPath = null;
 			GameObject agentModel = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			agentModel.transform.SetParent(agent);
 			agentModel.transform.localScale = new Vector3(1, 2, 1);
