@@ -201,7 +201,7 @@ namespace UnityEngine {
 
 		// The distance at which a ray enters the box of the transform's position and localScale.
 		internal bool Hit(Vector3 origin, Vector3 direction, out float distance) {
-			Vector3 c = transform.position, h = transform.localScale * 0.5f;
+			Vector3 center = transform.position, half = transform.localScale * 0.5f;
 			float near = 0, far = float.PositiveInfinity;
 			void Slab(float o, float d, float c, float h) {
 				if (d == 0) {
@@ -212,9 +212,9 @@ namespace UnityEngine {
 				near = Math.Max(near, Math.Min(a, b));
 				far = Math.Min(far, Math.Max(a, b));
 			}
-			Slab(origin.x, direction.x, c.x, h.x);
-			Slab(origin.y, direction.y, c.y, h.y);
-			Slab(origin.z, direction.z, c.z, h.z);
+			Slab(origin.x, direction.x, center.x, half.x);
+			Slab(origin.y, direction.y, center.y, half.y);
+			Slab(origin.z, direction.z, center.z, half.z);
 			distance = near;
 			return near <= far;
 		}
