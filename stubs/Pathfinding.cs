@@ -63,7 +63,8 @@ namespace Pathfinding {
 		// Any node may be an end (NNConstraint.None): the nearest to each point.
 		public static void StartPath(Path p) {
 			var all = active.graphs.SelectMany(g => g.nodes).ToList();
-			GraphNode start = all.MinBy(n => ((Vector3)n.position - p.start).magnitude), end = all.MinBy(n => ((Vector3)n.position - p.end).magnitude);
+			GraphNode Nearest(Vector3 point) => all.MinBy(n => ((Vector3)n.position - point).magnitude);
+			GraphNode start = Nearest(p.start), end = Nearest(p.end);
 			float Distance(GraphNode a, GraphNode b) => ((Vector3)a.position - (Vector3)b.position).magnitude;
 
 			var cost = new Dictionary<GraphNode, float> { [start] = 0 };
