@@ -71,5 +71,5 @@ while ((line = Console.ReadLine()) != null) {
 	var color = body?.material.color;
 	Console.WriteLine($"nodes {Object.FindObjectsOfType<Collider>().Count(c => c.gameObject.isStatic)} links {Object.FindObjectsOfType<LineRenderer>().Count(l => l.gameObject.isStatic)}"
 		+ $" | agent {(agent ? $"{p.x:F1},{p.y:F1},{p.z:F1} {(color == Color.green ? "green" : color == Color.yellow ? "yellow" : "red")}" : "none")}"
-		+ $" | cursor {(GameObject.Find("Sphere") ? "on" : "off")} | predicted {body?.GetComponent<LineRenderer>().positionCount ?? 0} | trail {Object.FindObjectOfType<TrailRenderer>()?.positionCount ?? 0}");
+		+ $" | cursor {(GameObject.Find("Sphere") ? "on" : "off")} | predicted {agent?.GetComponent<LineRenderer>().positionCount ?? 0} | trail {Object.FindObjectOfType<TrailRenderer>()?.positionCount ?? 0}");
 }

@@ -24,7 +24,7 @@ namespace NavCheck {
 		private bool nodesActive = false;
 		private bool working = false;
 
-		private Shader nodeShader = Shader.Find("Particles/Standard Unlit");
+		private Shader nodeShader;
 
 		private Seeker seeker;
 		private Transform agent;
@@ -57,6 +57,7 @@ namespace NavCheck {
 			harmony.PatchAll();
 
 			// setup materials
+			nodeShader = Shader.Find("Particles/Standard Unlit");
 			nodeMat = new Material(nodeShader);
 			nodeMat.color = Color.green;
 			nodeMat.enableInstancing = true;
@@ -276,7 +277,7 @@ namespace NavCheck {
 			agentRend.material.color = Color.green;
 
 			// line setup
-			predictLine = agentModel.AddComponent<LineRenderer>();
+			predictLine = agent.gameObject.AddComponent<LineRenderer>();
 			predictLine.widthMultiplier = 0.1f;
 			predictLine.material.color = new Color(0f, 1f, 2.5f);
 			predictLine.positionCount = 0;
@@ -379,7 +380,7 @@ namespace NavCheck {
 				lastRepath = Time.time;
 
 				// actual path setup
-				actualTrail.SetPosition(actualTrail.positionCount - 1, actualTrail.transform.position);
+				if (actualTrail.positionCount > 0) actualTrail.SetPosition(actualTrail.positionCount - 1, actualTrail.transform.position);
 				sp.PlaySoundEffect("Footsteps/Horse", 15f, agent.position);
 
 				// recalc path

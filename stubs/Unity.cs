@@ -70,7 +70,9 @@ namespace UnityEngine {
 	}
 
 	public class Shader {
-		public static Shader Find(string name) => new();
+		internal static bool inConstructor;
+
+		public static Shader Find(string name) => inConstructor ? throw new InvalidOperationException("Shader.Find is not allowed in a constructor or field initializer") : new();
 	}
 
 	public class Material {
@@ -111,8 +113,12 @@ namespace UnityEngine {
 		public void SetActive(bool value) => active = value;
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
+		// As in the engine: one renderer an object (else null), and no Shader.Find while a component is built.
 		public T AddComponent<T>() where T : Component, new() {
+			if (typeof(T).IsSubclassOf(typeof(Renderer)) && GetComponent<Renderer>() != null) return null;
+			Shader.inConstructor = true;
 			var c = new T { gameObject = this };
+			Shader.inConstructor = false;
 			components.Add(c);
 			all.Add(c);
 			if (c is MonoBehaviour b) b.Call("Awake");
