@@ -17,7 +17,7 @@ namespace NavCheck {
 		public const string modGUID = "com.example.navCheck";
 		public const string modName = "NavCheck";
 		public const string modVersion = "2.2.0";
-		public static readonly string modPrefix = $"[NavCheck] ";
+		public static readonly string modPrefix = "[NavCheck] ";
 
 		public readonly Harmony harmony = new Harmony(modGUID);
 
@@ -346,7 +346,7 @@ namespace NavCheck {
 					predictLine.positionCount = agentPath.vectorPath.Count;
 					// The predicted line is raised one unit so it sits above the ground the path
 					// follows.
-					predictLine.SetPositions(agentPath.vectorPath.Select(v => v = v + Vector3.up).ToArray());
+					predictLine.SetPositions(agentPath.vectorPath.Select(v => v + Vector3.up).ToArray());
 				}
 			}
 			else {
