@@ -307,7 +307,7 @@ namespace NavCheck {
 
 				// enable cursor
 				cursor.gameObject.SetActive(true);
-				cursor.transform.position = hit.point;
+				cursor.position = hit.point;
 
 				sp.PlaySoundEffect("UI/Click", 1f, GetCamera().position);
 
@@ -317,7 +317,7 @@ namespace NavCheck {
 			}
 
 			// construct path
-			var p = ABPath.Construct(agent.transform.position, (Vector3)target, OnPathComplete);
+			var p = ABPath.Construct(agent.position, (Vector3)target, OnPathComplete);
 			// NNConstraint.None lets the path's ends snap to any nearest node, walkable or not,
 			// with no graph or tag limits.
 			p.nnConstraint = NNConstraint.None;
@@ -384,7 +384,7 @@ namespace NavCheck {
 				sp.PlaySoundEffect("Footsteps/Horse", 15f, agent.position);
 
 				// recalc path
-				PathfindAgent(cursor.transform.position);
+				PathfindAgent(cursor.position);
 			}
 
 			// get current waypoint and end vectors
@@ -392,17 +392,17 @@ namespace NavCheck {
 			Vector3 end = agentPath.vectorPath[currentWaypoint + 1];
 
 			// distance check
-			if ((ProjectPointOntoLine(start, end, agent.transform.position) - start).magnitude > (end - start).magnitude) {
+			if ((ProjectPointOntoLine(start, end, agent.position) - start).magnitude > (end - start).magnitude) {
 				currentWaypoint++;
 			}
 
 			// calculate direction and rotate
-			Vector3 dir = end - agent.transform.position;
+			Vector3 dir = end - agent.position;
 			dir = dir.normalized;
-			agent.transform.forward = dir;
+			agent.forward = dir;
 
 			// move
-			agent.transform.position += dir * 20f * Time.deltaTime;
+			agent.position += dir * 20f * Time.deltaTime;
 		}
 
 		// custom projection func
